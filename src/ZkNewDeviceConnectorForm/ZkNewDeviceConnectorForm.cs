@@ -33,6 +33,13 @@ namespace ZkNewDeviceConnectorForm
             _timeTrackDeviceType = TimeTrackDevicesType.Zk;
             _timerBufferInterval = 30000;
             _kspIdDevRelations = new Hashtable();
+
+            axCZKEM1.OnVerify += axCZKEM1_OnVerify;
+            axCZKEM1.OnAttTransaction += axCZKEM1_OnAttTransaction;
+            axCZKEM1.OnAttTransactionEx += axCZKEM1_OnAttTransactionEx;
+            axCZKEM1.OnFingerFeature += axCZKEM1_OnFingerFeature;
+            axCZKEM1.OnEnrollFinger += axCZKEM1_OnEnrollFinger;
+            axCZKEM1.OnHIDNum += axCZKEM1_OnHIDNum;
         }
         #endregion
 
@@ -327,6 +334,28 @@ namespace ZkNewDeviceConnectorForm
 
         #region ConnectionMethods
 
+        public override bool ConnectEthernet()
+        {
+            if (!ConnectEthernetWithoutRelease())
+            {
+                ErrorConnectingDevice(this,
+                    new DeviceConnErrorEventArgs(_idDevice, _name, _ip, DateTime.Now, _lastErrorString));
+
+                return false;
+            }
+
+            axCZKEM1.RegEvent(_machineNumber, 65535);
+            ReleaseMovimentsOnBuffer();
+
+            return true;
+        }
+
+        public override void Disconnect()
+        {
+            axCZKEM1.Disconnect();
+            _connected = false;
+        }
+
         public override bool ConnectCOM()
         {
             try
@@ -597,7 +626,7 @@ namespace ZkNewDeviceConnectorForm
                     var tmpData = string.Empty;
                     int tmpLength = -1;
 
-                    for (int dwFingerIndex = 0; dwFingerIndex < 9; dwFingerIndex++)
+                    for (int dwFingerIndex = 0; dwFingerIndex < 10; dwFingerIndex++)
                     {
                         if (axCZKEM1.GetUserTmpStr(_machineNumber, dwEnrollNumber, dwFingerIndex, ref tmpData, ref tmpLength))
                             fingerTemplatestbl.Rows.Add(dwFingerIndex, tmpData, tmpLength);
