@@ -384,21 +384,23 @@ namespace zkemkeeper
 
         public bool GetUserTmpStr(int machineNumber, int enrollNumber, int fingerIndex, ref string template, ref int length)
         {
-            var found = FindTemplate(enrollNumber, fingerIndex);
-            if (found != null)
+            var user = Find(enrollNumber);
+            string found = null;
+            var read = user != null && user.Templates.TryGetValue(fingerIndex, out found);
+            if (read)
             {
                 template = found;
                 length = found.Length;
             }
-            return Done(found != null);
+            return Done(read);
         }
 
         public bool GetUserTmpExStr(int machineNumber, string enrollNumber, int fingerIndex, out int flag, out string template, out int length)
         {
-            template = FindTemplate(Convert.ToInt32(enrollNumber), fingerIndex);
             flag = 1;
-            length = template == null ? 0 : template.Length;
-            return Done(template != null);
+            template = string.Empty;
+            length = 0;
+            return GetUserTmpStr(machineNumber, Convert.ToInt32(enrollNumber), fingerIndex, ref template, ref length);
         }
 
         public bool GetEnrollDataStr(int machineNumber, int enrollNumber, int eMachineNumber, int backupNumber,
@@ -517,15 +519,6 @@ namespace zkemkeeper
         {
             User user;
             return _connected && Users.TryGetValue(enrollNumber, out user) ? user : null;
-        }
-
-        private string FindTemplate(int enrollNumber, int fingerIndex)
-        {
-            var user = Find(enrollNumber);
-            string template = null;
-            if (user != null)
-                user.Templates.TryGetValue(fingerIndex, out template);
-            return template;
         }
 
         private void QueueEnrollFinger(int actionResult, int templateLength)
