@@ -120,10 +120,20 @@ namespace ZkNewDeviceConnectorForm.Tests
         public void SetDeviceTime_MovesClockToGmtOffsetOrElseToPcTime()
         {
             ConnectWithUsers();
-
-            Assert.True(_device.SetDeviceTime(3));
-            var expected = DateTime.Now.AddHours(3 - TimeZoneInfo.Local.BaseUtcOffset.Hours);
-            Assert.InRange((Terminal.Clock - expected).TotalSeconds, -2, 2);
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                // a half-hour zone with daylight saving: the clock follows the whole local offset
+                Environment.SetEnvironmentVariable("TZ", "Australia/Adelaide");
+                TimeZoneInfo.ClearCachedData();
+                Assert.True(_device.SetDeviceTime(3));
+                Assert.InRange((Terminal.Clock - DateTime.UtcNow.AddHours(3)).TotalSeconds, -2, 2);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
 
             Assert.True(_device.SetDeviceTime(13));
             Assert.InRange((Terminal.Clock - DateTime.Now).TotalSeconds, -2, 2);
@@ -197,6 +207,11 @@ namespace ZkNewDeviceConnectorForm.Tests
             Assert.Equal(new object[] { "2", 15, 1, 7 }, log.Rows[1].ItemArray.Take(4));
             Assert.InRange((DateTime.Now - (DateTime)log.Rows[1]["DateTime"]).TotalSeconds, 0, 5);
 
+            Terminal.Records.Add(new zkemkeeper.Record { EnrollNumber = 3, Time = DateTime.Today.AddDays(-1) });
+            Assert.Equal(new object[] { "1", "2" }, Column(_device.GetGeneralLogData(true, DateTime.Today, DateTime.Today.AddDays(1)), "EnrollNumber"));
+            Assert.True(_device.ClearLog(true, DateTime.Today, DateTime.Today.AddDays(1)));
+            Assert.Equal(new object[] { "3" }, Column(_device.GetGeneralLogData(false, DateTime.Now, DateTime.Now), "EnrollNumber"));
+
             Assert.True(_device.ClearLog(false, DateTime.Now, DateTime.Now));
             Assert.Empty(_device.GetGeneralLogData(false, DateTime.Now, DateTime.Now).Rows);
         }
@@ -250,7 +265,7 @@ namespace ZkNewDeviceConnectorForm.Tests
             Terminal.Punch(1, 1, 2, 7);
             Terminal.Punch(99, 1, 0, 0);
             Terminal.PlaceFinger(55, "X");
-            Terminal.SwipeCard(123456);
+            Terminal.SwipeCard(unchecked((int)3000000000));
 
             Assert.True(_device.CheckConnect());
 
@@ -258,7 +273,7 @@ namespace ZkNewDeviceConnectorForm.Tests
             Assert.Equal(Tuple.Create("7", 1, 1, 2, "7"), Tuple.Create(verify.IdDevice, verify.UserId, verify.VerifyMethod, verify.AttState, verify.WorkCode));
             Assert.Equal("Portaria", Report<DeviceConnNotVerifyEventArgs>().Name);
             Assert.Equal(55, Report<FingerEventArgs>().Score);
-            Assert.Equal(123456u, Report<RFIDCardVerifyEventArgs>().CardNumber);
+            Assert.Equal(3000000000u, Report<RFIDCardVerifyEventArgs>().CardNumber);
         }
 
         [Fact]
@@ -275,7 +290,7 @@ namespace ZkNewDeviceConnectorForm.Tests
                 { enrollNumber = "4", verifyMethod = 15, attState = 1, workCode = 3, year = 2026, month = 12, day = 11, hour = 18, minute = 0, second = 0 });
             _device.CtrlBioComm_OnVerify(this, new _IZKEMEvents_OnVerifyEvent { userID = -1 });
             _device.CtrlBioComm_OnFingerFeature(this, new _IZKEMEvents_OnFingerFeatureEvent { score = 40 });
-            _device.CtrlBioComm_OnHIDNum(this, new _IZKEMEvents_OnHIDNumEvent { cardNumber = 77 });
+            _device.CtrlBioComm_OnHIDNum(this, new _IZKEMEvents_OnHIDNumEvent { cardNumber = unchecked((int)4000000077) });
             _device.CtrlBioComm_OnDisConnected(this, EventArgs.Empty);
 
             Assert.Equal(new[] { "+7", "-7" }, links);
@@ -285,7 +300,7 @@ namespace ZkNewDeviceConnectorForm.Tests
             Assert.Equal(new DateTime(2026, 12, 11, 18, 0, 0), verifies[1].DateTime);
             Assert.Single(_reports.OfType<DeviceConnNotVerifyEventArgs>());
             Assert.Equal(40, Report<FingerEventArgs>().Score);
-            Assert.Equal(77u, Report<RFIDCardVerifyEventArgs>().CardNumber);
+            Assert.Equal(4000000077u, Report<RFIDCardVerifyEventArgs>().CardNumber);
         }
 
         [Theory]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.Threading;
 using System.Windows.Forms;
 using Axzkemkeeper;
@@ -140,7 +141,7 @@ namespace ZkNewDeviceConnectorForm
 
         private void axCZKEM1_OnHIDNum(int iCardNumber)
         {
-            RFIDCardVerify(this, new RFIDCardVerifyEventArgs(_idDevice, _name, _ip, Convert.ToUInt32(iCardNumber)));
+            RFIDCardVerify(this, new RFIDCardVerifyEventArgs(_idDevice, _name, _ip, unchecked((uint)iCardNumber)));
         }
 
         private void axCZKEM1_OnAlarm(int iAlarmType, int iEnrollNumber, int iVerified)
@@ -265,7 +266,7 @@ namespace ZkNewDeviceConnectorForm
 
         public void CtrlBioComm_OnHIDNum(object sender, _IZKEMEvents_OnHIDNumEvent e)
         {
-            RFIDCardVerify(this, new RFIDCardVerifyEventArgs(_idDevice, _name, _ip, Convert.ToUInt32(e.cardNumber)));
+            RFIDCardVerify(this, new RFIDCardVerifyEventArgs(_idDevice, _name, _ip, unchecked((uint)e.cardNumber)));
         }
 
         public void CtrlBioComm_OnKeyPress(object sender, _IZKEMEvents_OnKeyPressEvent e)
@@ -443,6 +444,10 @@ namespace ZkNewDeviceConnectorForm
         {
             try
             {
+                if (byPeriod)
+                    return axCZKEM1.DeleteAttlogBetweenTheDate(_machineNumber, startDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                        endDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+
                 return axCZKEM1.ClearGLog(_machineNumber);
             }
             catch
@@ -485,11 +490,11 @@ namespace ZkNewDeviceConnectorForm
                     return axCZKEM1.SetDeviceTime(_machineNumber);
 
                 TimeZoneInfo localZone = TimeZoneInfo.Local;
-                TimeSpan offset = localZone.BaseUtcOffset;
+                TimeSpan offset = localZone.GetUtcOffset(DateTime.Now);
 
                 var dateTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour,
                     DateTime.Now.Minute, DateTime.Now.Second);
-                dateTime = dateTime.AddHours(timeZoneGMT - offset.Hours);
+                dateTime = dateTime.AddHours(timeZoneGMT - offset.TotalHours);
 
                 return axCZKEM1.SetDeviceTime2(_machineNumber, dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second);
             }
@@ -875,7 +880,8 @@ namespace ZkNewDeviceConnectorForm
                             }
                             catch (Exception) { }
 
-                            dt.Rows.Add(dwMachineNumber.ToString(), dwEnrollNumber, dwEMachineNumber, dwVerifyMode, dateTime, "-1", -1);
+                            if (!byPeriod || (dateTime >= startDate && dateTime <= endDate))
+                                dt.Rows.Add(dwMachineNumber.ToString(), dwEnrollNumber, dwEMachineNumber, dwVerifyMode, dateTime, "-1", -1);
                         }
 
                         axCZKEM1.GetLastError(ref errorCode);

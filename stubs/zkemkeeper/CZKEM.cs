@@ -3,6 +3,7 @@
 // as the person at the terminal; the public fields show the terminal's state.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 
@@ -452,6 +453,17 @@ namespace zkemkeeper
         {
             if (_connected)
                 Records.Clear();
+            return Done(_connected);
+        }
+
+        public bool DeleteAttlogBetweenTheDate(int machineNumber, string startTime, string endTime)
+        {
+            if (_connected)
+            {
+                var start = DateTime.ParseExact(startTime, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                var end = DateTime.ParseExact(endTime, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                Records.RemoveAll(r => r.Time >= start && r.Time <= end);
+            }
             return Done(_connected);
         }
 
