@@ -856,21 +856,21 @@ namespace ZkNewDeviceConnectorForm
 
                     while (errorCode == RUN_SUCCESS)
                     {
-                        var dwMachineNumber = -1;
                         var dwEnrollNumber = -1;
-                        var dwEMachineNumber = -1;
                         var dwVerifyMode = -1;
+                        var dwInOutMode = -1;
+                        var dwWorkCode = -1;
                         var dwYear = -1;
                         var dwMonth = -1;
                         var dwDay = -1;
                         var dwHour = -1;
                         var dwMinute = -1;
                         var dwSecond = -1;
-                        var dwWorkCode = -1;
+                        var dwReserved = -1;
 
-                        if (axCZKEM1.GetGeneralExtLogData(_machineNumber, ref dwMachineNumber, ref dwEnrollNumber,
-                            ref dwEMachineNumber, ref dwYear, ref dwMonth, ref dwDay, ref dwHour, ref dwMinute,
-                            ref dwSecond, ref dwVerifyMode, ref dwWorkCode))
+                        if (axCZKEM1.GetGeneralExtLogData(_machineNumber, ref dwEnrollNumber, ref dwVerifyMode,
+                            ref dwInOutMode, ref dwYear, ref dwMonth, ref dwDay, ref dwHour, ref dwMinute,
+                            ref dwSecond, ref dwWorkCode, ref dwReserved))
                         {
                             var dateTime = DateTime.MinValue;
 
@@ -881,7 +881,7 @@ namespace ZkNewDeviceConnectorForm
                             catch (Exception) { }
 
                             if (!byPeriod || (dateTime >= startDate && dateTime <= endDate))
-                                dt.Rows.Add(dwMachineNumber.ToString(), dwEnrollNumber, dwEMachineNumber, dwVerifyMode, dateTime, "-1", -1);
+                                dt.Rows.Add(dwEnrollNumber.ToString(), dwVerifyMode, dwInOutMode, dwWorkCode, dateTime, "-1", -1);
                         }
 
                         axCZKEM1.GetLastError(ref errorCode);
@@ -1283,14 +1283,14 @@ namespace ZkNewDeviceConnectorForm
                     axCZKEM1.GetLastError(ref errorCode);
                     while (errorCode == RUN_SUCCESS)
                     {
-                        var dwMachineNumber = -1;
+                        var dwEnrollNumber = -1;
                         var name = String.Empty;
                         var password = String.Empty;
                         var privilege = -1;
                         var enable = false;
                         var cardnumber = string.Empty;
 
-                        if (axCZKEM1.GetAllUserInfo(_machineNumber, ref dwMachineNumber, ref name, ref password, ref privilege, ref enable))
+                        if (axCZKEM1.GetAllUserInfo(_machineNumber, ref dwEnrollNumber, ref name, ref password, ref privilege, ref enable))
                         {
                             #region UserTemplateTable
 
@@ -1305,14 +1305,14 @@ namespace ZkNewDeviceConnectorForm
                                 {
                                     int makelValue = 0;
 
-                                    if (axCZKEM1.GetUserTmpExStr(_machineNumber, dwMachineNumber.ToString(), dwFingerIndex, out makelValue, out tmpData, out tmpLength))
+                                    if (axCZKEM1.GetUserTmpExStr(_machineNumber, dwEnrollNumber.ToString(), dwFingerIndex, out makelValue, out tmpData, out tmpLength))
                                         fingerTemplatestbl.Rows.Add(dwFingerIndex, tmpData, tmpLength, new byte[0]);
                                 }
                             }
                             #endregion
 
                             axCZKEM1.GetStrCardNumber(out cardnumber);
-                            dt.Rows.Add(dwMachineNumber.ToString(), name, password, privilege, enable, cardnumber, fingerTemplatestbl, true, 0, new DataTable(), new DataTable());
+                            dt.Rows.Add(dwEnrollNumber.ToString(), name, password, privilege, enable, cardnumber, fingerTemplatestbl, true, 0, new DataTable(), new DataTable());
                         }
                         else
                         {
