@@ -92,7 +92,7 @@ namespace ZkNewDeviceConnectorForm
             FingerOnDevice(this, new FingerEventArgs(_idDevice, _name, _ip, iScore));
         }
 
-        private void axCZKEM1_OnEnrollFinger(int sEnrollNumber, int iFingerIndex, int iActionResult, int iTemplateLength)
+        private void axCZKEM1_OnEnrollFinger(int iEnrollNumber, int iFingerIndex, int iActionResult, int iTemplateLength)
         {
             String strMessage = String.Empty;
             String rtnResult = String.Empty;
@@ -121,13 +121,13 @@ namespace ZkNewDeviceConnectorForm
                     }
                 default:
                     {
-                        strMessage = "Impossível identificar resultado -- " + rtnResult.ToString();
+                        strMessage = "Impossível identificar resultado -- " + rtnResult;
                         break;
                     }
 
             }
 
-            EnrollFingerDevice(this, new EnrollFingerEventArgs(_idDevice, _name, _ip, Convert.ToInt32(sEnrollNumber), iFingerIndex, iTemplateLength, strMessage.ToString(), 
+            EnrollFingerDevice(this, new EnrollFingerEventArgs(_idDevice, _name, _ip, iEnrollNumber, iFingerIndex, iTemplateLength, strMessage, 
                 DateTime.Now, iActionResult, string.Empty));
         }
 
@@ -243,14 +243,14 @@ namespace ZkNewDeviceConnectorForm
                     }
                 default:
                     {
-                        strMessage = "Impossível identificar resultado -- " + rtnResult.ToString();
+                        strMessage = "Impossível identificar resultado -- " + rtnResult;
                         break;
                     }
 
             }
 
 
-            EnrollFingerDevice(this, new EnrollFingerEventArgs(_idDevice, _name, _ip, e.enrollNumber, e.fingerIndex, e.templateLength, strMessage.ToString(), 
+            EnrollFingerDevice(this, new EnrollFingerEventArgs(_idDevice, _name, _ip, e.enrollNumber, e.fingerIndex, e.templateLength, strMessage, 
                 DateTime.Now, e.actionResult, string.Empty));
             
         }
