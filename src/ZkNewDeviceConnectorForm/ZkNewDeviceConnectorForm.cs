@@ -615,7 +615,6 @@ namespace ZkNewDeviceConnectorForm
             {
                 var dt = GenerateUserInformationTable();
 
-                var dwMachineNumber = -1;
                 var name = string.Empty;
                 var password = string.Empty;
                 var privilege = -1;
@@ -1067,7 +1066,6 @@ namespace ZkNewDeviceConnectorForm
                     tzInts.Add((Convert.ToInt32(timeZoneIds[i]) * 3) - 2 + j);
             try
             {
-                var tzString = GetZKListFormatedString(tzInts);
                 axCZKEM1.SetUserTZStr(_machineNumber, enrollNumber, GetZKListFormatedString(tzInts));
             }
             catch
@@ -1303,9 +1301,9 @@ namespace ZkNewDeviceConnectorForm
 
                                 for (int dwFingerIndex = 0; dwFingerIndex < 10; dwFingerIndex++)
                                 {
-                                    int makelValue = 0;
+                                    int flag = 0;
 
-                                    if (axCZKEM1.GetUserTmpExStr(_machineNumber, dwEnrollNumber.ToString(), dwFingerIndex, out makelValue, out tmpData, out tmpLength))
+                                    if (axCZKEM1.GetUserTmpExStr(_machineNumber, dwEnrollNumber.ToString(), dwFingerIndex, out flag, out tmpData, out tmpLength))
                                         fingerTemplatestbl.Rows.Add(dwFingerIndex, tmpData, tmpLength, new byte[0]);
                                 }
                             }
